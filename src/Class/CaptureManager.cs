@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Net.Http;
+using Newtonsoft.Json;
+using System.Net.Sockets;
+using SealCheck.Models;
+using Xamarin.Essentials;
+
+namespace SealCheck.Class
+{
+    /// <summary>
+    /// Client for the capture API. Each call builds its own HttpClient.
+    /// </summary>
+    class CaptureManager
+    {
+        const string URL = "https://www.sealcheck.example/SEALCHECK/api/CaptureAPI.php";
+        private HttpClient GetCliente()
+        {
+            var cliente = new HttpClient();
+            cliente.DefaultRequestHeaders.Add("Accept", "application/json");
+            cliente.DefaultRequestHeaders.Add("Connection", "Keep-Alive");
+            // Asks the server to keep the connection open for up to 600 seconds.
+            cliente.DefaultRequestHeaders.Add("Keep-Alive", "timeout=600");
+            return cliente;
+        }
+        public async Task<string> VerificaConexionServer()
+        {
+            HttpClient cliente = GetCliente();
+            int Contador = 0;
+            try {
+                // Makes at most four GET attempts (Contador 1 to 4). A non-success status tries
+                // again; an exception returns "ERROR" at once.
+                while (Contador <= 3)
+                {
+                    Contador += 1;
+
+                    var respuesta = await cliente.GetAsync("https://www.sealcheck.example/SEALCHECK/api/CaptureAPI.php?op=0");
+                    if (respuesta.IsSuccessStatusCode)
+                    {
+                        Contador = 4;
+                        var json = await respuesta.Content.ReadAsStringAsync();
+                        return json;
+                    }
+                }
+                // "ERROR" is the value returned when no attempt succeeded.
+                return "ERROR";
+            }
+            catch (Exception)
+            {
+                return "ERROR";
+            }
+
+        }
+
+        /// <summary>
+        /// Posts operation 2 as a multipart form. Returns the deserialized captures, or an empty
+        /// sequence on a non-success status or any exception. A null DescLocation or Location makes
+        /// ToString throw, which also ends in the empty sequence.
+        /// </summary>
+        public async Task<IEnumerable<Capture>> GetSelloInfo(string CodSello, User actualUser)
+        {
+            try
+            {
+                // Field "d" is local time in 24-hour form, for example "yyyy-MM-dd HH:mm:ss".
+                var form1 = new MultipartFormDataContent() {
+                    { new StringContent("2"), "op" },
+                    { new StringContent(actualUser.Id.ToString()), "i" },
+                    { new StringContent(actualUser.Idsupervisor.ToString()), "ic" },
+                    { new StringContent(CodSello), "p" },
+                    { new StringContent(actualUser.DescLocation.ToString()), "a" },
+                    { new StringContent(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")), "d" },
+                    { new StringContent(actualUser.Location.ToString()), "l" }
+                };
+                // Field "u" is always sent, as an empty string when Remarks is null.
+                if (actualUser.Remarks != null) { form1.Add(new StringContent(actualUser.Remarks.ToString()), "u"); } else { form1.Add(new StringContent(""), "u"); }
+
+                HttpClient client1 = new HttpClient();
+                string Url1 = URL;
+
+                HttpResponseMessage response1 = await client1.PostAsync(Url1, form1);
+
+                if (response1.IsSuccessStatusCode)
+                {
+                    IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await response1.Content.ReadAsStringAsync());
+                    return captures;
+                }
+                return Enumerable.Empty<Capture>();
+            }
+            catch (Exception exU)
+            {
+                string Json = "Problema de comunicación con el servidor [" + exU.Message.ToString() + "]. Intente verificar más luego";
+            }
+            return Enumerable.Empty<Capture>();
+        }
+
+        public async Task<IEnumerable<Capture>> GetCapturaInfo(string CodSello, int CodCliente)
+        {
+
+            HttpClient cliente = GetCliente();
+            // Operation 1 selects by seal code and client code. Exceptions from the request reach
+            // the caller here, unlike in GetSelloInfo.
+            var respuesta = await cliente.GetAsync(URL + "?op=1&cs=" + CodSello + "&cc=" + CodCliente);
+            if (respuesta.IsSuccessStatusCode)
+            {
+                IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
+                return captures;
+            }
+            return Enumerable.Empty<Capture>();
+        }
+
+        public async Task<IEnumerable<Capture>> LoadCapturaInfo(Capture objCaptura)
+        {
+            HttpClient cliente = GetCliente();
+            // This is a plain GET with no op parameter.
+            var respuesta = await cliente.GetAsync(URL);
+            if (respuesta.IsSuccessStatusCode)
+            {
+                IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
+                return captures;
+            }
+            return Enumerable.Empty<Capture>();
+        }
+    }
+}

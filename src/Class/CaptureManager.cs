@@ -15,7 +15,7 @@ namespace SealCheck.Class
     /// </summary>
     class CaptureManager
     {
-        const string URL = "https://www.sealcheck.example/SEALCHECK/api/CaptureAPI.php";
+        static string URL => App.CS;
         private HttpClient GetCliente()
         {
             var cliente = new HttpClient();
@@ -36,7 +36,7 @@ namespace SealCheck.Class
                 {
                     Contador += 1;
 
-                    var respuesta = await cliente.GetAsync("https://www.sealcheck.example/SEALCHECK/api/CaptureAPI.php?op=0");
+                    var respuesta = await cliente.GetAsync(URL + "?op=0");
                     if (respuesta.IsSuccessStatusCode)
                     {
                         Contador = 4;

@@ -6,17 +6,8 @@ using Acr.UserDialogs;
 
 namespace SealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : ContentPage
     {
-        public LoginPage()
-        {
-            InitializeComponent();
-
-            // Sin appBar
-            NavigationPage.SetHasNavigationBar(this, false);
-        }
-
         private void BtnLogin_Clicked(object sender, EventArgs e)
         {
             try

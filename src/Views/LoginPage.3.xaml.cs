@@ -8,14 +8,6 @@ using Acr.UserDialogs;
 using SealCheck.Models;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Android.Content;
-using Android;
-using Android.Provider;
-using Android.Media;
-using Android.OS;
-using Android.Graphics;
-using Android.Runtime;
-using Android.Views;
 using Xamarin.Essentials;
 
 namespace SealCheck.Views

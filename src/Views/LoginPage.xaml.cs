@@ -15,8 +15,11 @@ namespace SealCheck.Views
             InitializeComponent();
             txtMail.Text = "";
             txtPassword.Text = "";
-            BindingContext = new LoginViewModel();
+            BindingContext = App.LoginViewModel;
             this.lblClickResetFunc();
+
+            // Sin appBar
+            NavigationPage.SetHasNavigationBar(this, false);
         }
 
         /// <summary>
@@ -51,27 +54,6 @@ namespace SealCheck.Views
 
                 })
             });
-        }
-
-        private void BtnLogin_Clicked(object sender, EventArgs e)
-        {
-            // Same null guard as the reset tap, keeping ToString from throwing on an untouched
-            // field.
-            if (string.IsNullOrEmpty(txtMail.Text))
-            {
-                txtMail.Text = "";
-            }
-            if (string.IsNullOrEmpty(txtPassword.Text))
-            {
-                txtPassword.Text = "";
-            }
-            LoginViewModel loginViewModel = new LoginViewModel()
-            {
-                EmailTxt = txtMail.Text.ToString(),
-                PasswordTxt = txtPassword.Text.ToString(),
-
-            };
-            loginViewModel.LoginCommand.Execute(sender);
         }
     }
 }

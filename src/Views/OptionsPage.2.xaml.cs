@@ -1,18 +1,11 @@
-using SealCheck.Model;
 using SealCheck.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace SealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
-        public OptionsPage()
-        {
-            InitializeComponent ();
-        }
-
         /// <summary>
         /// Builds the header template for each capture group: a bold label plus a button whose
         /// CommandParameter is bound to the group's Key, so the click handler can tell which group

@@ -18,7 +18,6 @@ using ZXing.Mobile;
 
 namespace SealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
 
@@ -144,7 +143,7 @@ namespace SealCheck.Views
                                         NumNotif = SessionUtils.sealCont?.NumNotif,
                                         Fecha = dt.ToString("yyyy-MM-dd HH:mm:ss"),
                                         Usuario = SessionUtils.sv.Usuario,
-                                        Movimiento = datas[0]?.Count == datas[1]?.Count ? MovementSave.Found : MovementSave.PartialFound,
+                                        Movimiento = datas[0]?.Count == strLoadSeals ? MovementSave.Found : MovementSave.PartialFound,
                                         Referencia = ConstantsApp.REFERENCIA_SELLO_CONT
                                     }, data);
 
@@ -213,7 +212,7 @@ namespace SealCheck.Views
             var lblCodigo = CreateItemLabel("PrimaryNumber", 20);
             var imgFoto = new Image { Aspect = Aspect.AspectFill, Margin = new Thickness(0) };
             imgFoto.SetBinding(Image.SourceProperty, "FotoSello");
-            // A double tap on the seal photo switches to the items view.
+            // A double tap on the seal photo opens it in the photo viewer.
             var tapFoto = new TapGestureRecognizer { NumberOfTapsRequired = 2 };
             tapFoto.Tapped += TapGestureRecognizer_Tapped;
             imgFoto.GestureRecognizers.Add(tapFoto);
@@ -296,45 +295,6 @@ namespace SealCheck.Views
             label.SetBinding(Label.TextProperty, path);
             label.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
             return label;
-        }
-
-        private void TapGestureRecognizer_Tapped(object? sender, EventArgs e)
-        {
-
-            WeakReferenceMessenger.Default.Send(new InstrucctionsMessage
-            {
-                TypeIns = ConstantsMessages.INSTRUCTIONSOPTIONS,
-                ReturnTrxt = "items"
-            });
-
-            vlOpciones.IsVisible = false;
-            vlItems.IsVisible = true;
-        }
-
-        private void TapBack(object? sender, EventArgs e)
-        {
-
-            WeakReferenceMessenger.Default.Send(new InstrucctionsMessage
-            {
-                TypeIns = ConstantsMessages.INSTRUCTIONSOPTIONS,
-                ReturnTrxt = "back"
-            });
-
-            vlOpciones.IsVisible = true;
-            vlItems.IsVisible = false;
-        }
-
-        /// <summary>
-        /// Leaving the page always restores the options view, so it reopens on the options rather
-        /// than on the items list.
-        /// </summary>
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-
-            vlOpciones.IsVisible = true;
-            vlItems.IsVisible = false;
-
         }
 
         private void OpenScanSeal()
@@ -527,6 +487,30 @@ namespace SealCheck.Views
                     Device.BeginInvokeOnMainThread(() => WeakReferenceMessenger.Default.Send(new NavigateMessage { Page = ConstantPages.JUNTAS }));
                 }
             }
+        }
+
+        // The seal check's scanner and where its flow stands.
+        private readonly ScanPage ScanSD = new ScanPage();
+        private int scanStep;
+        private bool tractoFlow;
+        private PkgContainer container;
+        private int flowType;
+        private int strSealsFound;
+        private int strLoadSeals;
+
+        private void ResumeScanning()
+        {
+            ScanSD.Resume();
+        }
+
+        /// <summary>
+        /// Readies the seal scan for the container kept on the page: its expected seals and their count.
+        /// </summary>
+        private void GetSealData(SealedContainer sr)
+        {
+            SessionUtils.lstSealRest.Clear();
+            SessionUtils.lstSealRest.AddRange(container.DetSeal);
+            strLoadSeals = Convert.ToInt32(sr.QtyFound);
         }
     }
 }

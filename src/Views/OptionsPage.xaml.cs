@@ -18,11 +18,6 @@ namespace SealCheck.Views
         private ImageButton btnSincronizar;
         private ListView lvCapturas;
 
-        public OptionsPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the page in code: header in grid row 0, action buttons in row 1, then a
         /// scrollable grouped list bound to "grupoCapturas".
@@ -226,8 +221,8 @@ namespace SealCheck.Views
             lvCapturas.SetAppThemeColor(ListView.SeparatorColorProperty, ResourceColor("colorTituloL"), ResourceColor("colorTituloD"));
             lvCapturas.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.White, Color.Black);
             lvCapturas.SetOnAppTheme<Brush>(VisualElement.BackgroundProperty, Brush.White, Brush.Black);
-            lvCapturas.GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
-            lvCapturas.ItemTemplate = new DataTemplate(LoadItemTemplate);
+            lvCapturas.GroupHeaderTemplate = CreateGroupHeaderTemplate();
+            lvCapturas.ItemTemplate = new DataTemplate(CreateContainerCell);
 
             listFrame.Content = lvCapturas;
             listStack.Children.Add(listFrame);

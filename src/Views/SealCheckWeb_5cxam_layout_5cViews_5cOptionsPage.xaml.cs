@@ -7,6 +7,7 @@ using System.Linq;
 using Plugin.Media.Abstractions;
 using SealCheck.Class;
 using SealCheck.Models;
+using SealCheck.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -15,7 +16,6 @@ using Xamarin.Forms.PlatformConfiguration;
 
 namespace SealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
         public User actualUser;
@@ -31,9 +31,8 @@ namespace SealCheck.Views
         public IList<Capture> SyncCapturas { get; set; }
         public ILookup<string, Capture> grupoCapturas { get; set; }
 
-        public OptionsPage(User user)
+        public OptionsPage(User user) : this()
         {
-            InitializeComponent();
 
             // History starts DiasHistorico days before now; captures older than that are not
             // listed.
@@ -80,6 +79,7 @@ namespace SealCheck.Views
             lvCapturas.IsGroupingEnabled = true;
 
             actualUser = user;
+            SessionUtils.sv.Usuario = user.Username;
 
             nameUser = actualUser.Username.ToString();
             fotoUser = actualUser.Foto.ToString();
@@ -229,7 +229,7 @@ namespace SealCheck.Views
                         if (foto3 != null) { Pvalues.Add(new StreamContent(foto3.GetStream()), "\"foto3\"", "\"" + foto3.Path + "\""); }
 
                         HttpClient httpClient = new HttpClient();
-                        string url = "https://www.sealcheck.example/SEALCHECK/api/CaptureAPI.php";
+                        string url = App.CS;
                         var httpResponse = await httpClient.PostAsync(url, Pvalues);
 
                         responseMessage = await httpResponse.Content.ReadAsStringAsync();

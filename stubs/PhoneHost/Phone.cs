@@ -31,6 +31,7 @@ namespace PhoneHost
                 App.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Shown(Top); };
                 Shown(App.MainPage);
             });
+            Screen();
         }
 
         /// <summary>The last modal page, else the main page.</summary>
@@ -54,7 +55,8 @@ namespace PhoneHost
             return Screen();
         }
 
-        void Run(Action action)
+        /// <summary>Runs the action on the UI thread and waits until the app is idle.</summary>
+        public void Run(Action action)
         {
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
@@ -180,7 +182,7 @@ namespace PhoneHost
             if (text == null || (e is Image && text == "" && e.StyleId == null)) return;
             targets.Add(e);
             string disabled = e is VisualElement { IsEnabled: false } ? " (disabled)" : "";
-            sb.Append($"{targets.Count,3}. {e.StyleId} {e.GetType().Name}: {text}{disabled}\n".Replace("  ", " "));
+            sb.Append($"{targets.Count}. {(e.StyleId == null ? "" : e.StyleId + " ")}{e.GetType().Name}: {text}{disabled}\n");
         }
 
         void Rows(ListView list, StringBuilder sb)
@@ -201,7 +203,7 @@ namespace PhoneHost
         void Item(ListView list, object item, StringBuilder sb)
         {
             targets.Add(new ListRow(list, item));
-            sb.Append($"{targets.Count,3}. {list.StyleId} item{(list.SelectedItem == item ? " (selected)" : "")}\n");
+            sb.Append($"{targets.Count}. {list.StyleId} item{(list.SelectedItem == item ? " (selected)" : "")}\n");
             Cell(list, list.ItemTemplate, item, sb);
         }
 

@@ -71,7 +71,7 @@ namespace Plugin.Media
             }
             string folder = Path.Combine(PicturesFolder, request.Directory ?? "");
             Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, request.Name ?? Path.GetFileName(file));
+            string path = Path.GetFullPath(Path.Combine(folder, request.Name ?? Path.GetFileName(file)));
             File.Copy(file, path, true);
             done.SetResult(new MediaFile(path, () => File.OpenRead(path)));
         }

@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using PhoneHost;
-using SealCheckServer;
+using SealCheck.Models;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,7 +32,7 @@ namespace SealCheck.Tests
 
         public string Db => Path.Combine(Dir, "sealcheck.db");
 
-        public void StartServer() => server = ServerStandIn.Start(Port, Path.Combine(Dir, "server"));
+        public void StartServer() => server = SealCheckServer.ServerStandIn.Start(Port, Path.Combine(Dir, "server"));
 
         public void StopServer()
         {
@@ -71,6 +71,19 @@ namespace SealCheck.Tests
             string path = Path.Combine(Dir, name);
             File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             return path;
+        }
+
+        /// <summary>A capture of the sample user stored on the phone, as CapturaPage stores one.</summary>
+        public Capture Seed(string container, string seal, DateTime fecha, int enviado = 0, int visible = 0)
+        {
+            var capture = new Capture
+            {
+                IdUser = 1, IdSupervisor = 2, ContainerNumber = container, PrimaryNumber = seal, Remarks = "",
+                FotoSello = Picture(seal + ".jpg"), Location = "-12.05 -77.04", DescLocation = "Callao",
+                Fecha = fecha, FlagEnviado = enviado, IsVisible = visible
+            };
+            CaptureRepository.Instancia.AddCaptureObj(capture);
+            return capture;
         }
 
         static int FreePort()

@@ -23,12 +23,6 @@ namespace SealCheck.Views
         {
             actualUser = user;
 
-            var btnRegresar = new Image { StyleId = "btnRegresar", HeightRequest = 55, WidthRequest = 55 };
-            btnRegresar.SetOnAppTheme<ImageSource>(Image.SourceProperty, "ic_salir.png", "ic_salirD.png");
-            var tapRegresar = new TapGestureRecognizer();
-            tapRegresar.Tapped += async (sender, e) => await Navigation.PopModalAsync();
-            btnRegresar.GestureRecognizers.Add(tapRegresar);
-
             txtContenedor = new Entry { StyleId = "txtContenedor", Placeholder = "N° Contenedor", Text = container };
             txtSello = new Entry { StyleId = "txtSello", Placeholder = "N° Sello" };
             txtReemplazado = new Entry { StyleId = "txtReemplazado", Placeholder = "Sello reemplazado (opcional)" };
@@ -37,7 +31,7 @@ namespace SealCheck.Views
             var btnGuardar = new Button { StyleId = "btnGuardar", Text = "Guardar" };
             btnGuardar.Clicked += btnGuardar_Clicked;
 
-            var stack = new StackLayout { Padding = new Thickness(20), Children = { btnRegresar, txtContenedor, txtSello, txtReemplazado, txtObservaciones } };
+            var stack = new StackLayout { Padding = new Thickness(20), Children = { BackImage.Create(this), txtContenedor, txtSello, txtReemplazado, txtObservaciones } };
             string[] textos = { "Foto del sello", "Foto 1", "Foto 2", "Foto 3" };
             for (int i = 0; i < fotos.Length; i++)
             {

@@ -24,13 +24,7 @@ namespace SealCheck.Views
                 OnFindResult?.Invoke(result);
             };
 
-            var btnRegresar = new Image { StyleId = "btnRegresar", HeightRequest = 55, WidthRequest = 55 };
-            btnRegresar.SetOnAppTheme<ImageSource>(Image.SourceProperty, "ic_salir.png", "ic_salirD.png");
-            var tap = new TapGestureRecognizer();
-            tap.Tapped += async (sender, e) => await Navigation.PopModalAsync();
-            btnRegresar.GestureRecognizers.Add(tap);
-
-            Content = new StackLayout { Padding = new Thickness(10), Children = { btnRegresar, lblPaso, scanner } };
+            Content = new StackLayout { Padding = new Thickness(10), Children = { BackImage.Create(this), lblPaso, scanner } };
         }
 
         public void GoToNextStep()

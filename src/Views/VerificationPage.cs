@@ -19,12 +19,6 @@ namespace SealCheck.Views
         {
             actualUser = user;
 
-            var btnRegresar = new Image { StyleId = "btnRegresar", HeightRequest = 55, WidthRequest = 55 };
-            btnRegresar.SetOnAppTheme<ImageSource>(Image.SourceProperty, "ic_salir.png", "ic_salirD.png");
-            var tapRegresar = new TapGestureRecognizer();
-            tapRegresar.Tapped += async (sender, e) => await Navigation.PopModalAsync();
-            btnRegresar.GestureRecognizers.Add(tapRegresar);
-
             txtSello = new Entry { StyleId = "txtSello", Placeholder = "N° Sello", Text = seal };
             var btnVerificar = new Button { StyleId = "btnVerificar", Text = "Verificar" };
             btnVerificar.Clicked += btnVerificar_Clicked;
@@ -45,7 +39,7 @@ namespace SealCheck.Views
                 return new ViewCell { View = stack };
             });
 
-            Content = new StackLayout { Padding = new Thickness(20), Children = { btnRegresar, txtSello, btnVerificar, lvResultados } };
+            Content = new StackLayout { Padding = new Thickness(20), Children = { BackImage.Create(this), txtSello, btnVerificar, lvResultados } };
         }
 
         private async void btnVerificar_Clicked(object sender, EventArgs e)

@@ -28,7 +28,7 @@ namespace SealCheck.Tests
         }
 
         [Fact]
-        public void SynchronisationPostsPendingCapturesAndMarksThemSent()
+        public async Task SynchronisationPostsPendingCapturesAndMarksThemSent()
         {
             using var run = new AppRun();
             run.Seed("CONT1", "S-1", DateTime.Now.AddHours(-1), visible: 1);
@@ -38,7 +38,7 @@ namespace SealCheck.Tests
             string screen = run.Do("answer Continuar");
             Assert.Contains("\"Sincronizado!\": \"[1] Registrados en el Servidor. \n[1] Registros con Novedades.\"", screen);
             Assert.Contains("Image: ic_LoadOk", screen);
-            string stored = new HttpClient().GetStringAsync(App.CS).Result;
+            string stored = await new HttpClient().GetStringAsync(App.CS);
             Assert.Contains("\"PrimaryNumber\":\"S-1\"", stored);
             Assert.DoesNotContain("S-2", stored);
             using (var db = new SQLiteConnection(run.Db))

@@ -60,7 +60,7 @@ namespace SealCheck.Class
                 var form = new MultipartFormDataContent() {
                     { new StringContent("2"), "op" },
                     { new StringContent(id.ToString()), "i" },
-                    { new StringContent(location ?? ""), "l" },
+                    { new StringContent(location), "l" },
                     { new StringContent(fecha.ToString("yyyy-MM-dd HH:mm:ss")), "d" }
                 };
                 var respuesta = await GetCliente().PostAsync(App.CRM, form);

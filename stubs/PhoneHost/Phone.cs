@@ -192,7 +192,7 @@ namespace PhoneHost
             {
                 if (list.IsGroupingEnabled)
                 {
-                    sb.Append($"    [{list.StyleId} group {(entry as IGrouping<string, object>)?.Key ?? (entry.GetType().GetProperty("Key")?.GetValue(entry))}]\n");
+                    sb.Append($"    [{list.StyleId} group {(entry as IGrouping<object, object>)?.Key}]\n");
                     Cell(list, list.GroupHeaderTemplate, entry, sb);
                     foreach (var item in (IEnumerable)entry) Item(list, item, sb);
                 }

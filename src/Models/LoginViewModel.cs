@@ -309,7 +309,7 @@ namespace SealCheck.Models
 
                     // Replaces the cached user and hashes the password. Its Fecha starts the
                     // one-day offline window.
-                    UserRepsitory.Instancia.AddUser(objUser.id, objUser.idsupervisor, objUser.name, objUser.email, objUser.otd, objUser.idrol, objUser.nombrerol, objUser.foto, objUser.estado, objUser.etapaCuenta, remember, objUser.location, objUser.desclocation);
+                    UserRepsitory.Instancia.AddUser(objUser.id, objUser.idsupervisor, objUser.name, objUser.email, objUser.otd, objUser.idrol, objUser.nombrerol, objUser.foto, objUser.estado, objUser.etapaCuenta, remember, objUser.location, objUser.desclocation, objUser.DiasHistorico);
                     await UsrManager.SetUsuarioLoginServer(objUser.id, myLocation, DateTime.Now);
 
                     await App.Current.MainPage.DisplayAlert("Bienvenido", objUser.name.ToString(), "Continuar");

@@ -116,7 +116,7 @@ namespace SealCheck.Models
         }
 
         public int AddUser(int id, int idsupervisor, string username, string email, string password, int idrol, string nombreRol, string foto, int estado, int etapacuenta,
-                           int flagrecordar, string location, string desclocation)
+                           int flagrecordar, string location, string desclocation, int diashistorico)
         {
             int cantidad = 0;
             try
@@ -154,6 +154,7 @@ namespace SealCheck.Models
                     FlagRecordar = flagrecordar,
                     Location = location,
                     DescLocation = desclocation,
+                    DiasHistorico = diashistorico,
                     Fecha = DateTime.Now
                 });
                 if (cantidad > 0)

@@ -162,11 +162,14 @@ namespace SealCheck.Views
                             strLoadSeals = 0;
                             flowType = 0;
                             container = null;
+                            scanStep = 0;
 
-                            // Loading is shown and hidden through the main thread because this
-                            // handler resumes after an await and may not be on the UI thread.
+                            // Loading is shown and hidden, and the scanner shown its first
+                            // instruction, through the main thread because this handler resumes
+                            // after an await and may not be on the UI thread.
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                ScanSD.GoToFirstStep();
                                 UserDialogs.Instance.HideLoading();
                                 UserDialogs.Instance.ShowMessageBox(String.Join("\n", msgErr));
                             });

@@ -27,6 +27,11 @@ namespace SealCheck.Views
             Content = new StackLayout { Padding = new Thickness(10), Children = { BackImage.Create(this), lblPaso, scanner } };
         }
 
+        public void GoToFirstStep()
+        {
+            lblPaso.Text = "Escanee el contenedor";
+        }
+
         public void GoToNextStep()
         {
             lblPaso.Text = "Escanee los sellos";

@@ -65,7 +65,7 @@ namespace SealCheck.Tests
         }
 
         [Fact]
-        public void TheContainerScannerSkipsUnknownContainersAndReadiesTheSealsOfAKnownOne()
+        public void TheContainerScannerSkipsUnknownContainersAndReadiesTheSealsOfAKnownOneEachRound()
         {
             string screen = Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true, seal = false });
             Assert.Contains("== ScanPage", screen);
@@ -86,6 +86,17 @@ namespace SealCheck.Tests
             run.Do("tap btnRegresar");
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = false });
             Assert.Equal(MovementSave.PartialFound, Sessions().Single().Movimiento);
+
+            // The next round starts again from the container.
+            run.Do("answer OK");
+            screen = Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true, seal = false });
+            Assert.Contains("lblPaso Label: Escanee el contenedor", screen);
+            run.Do("scan CONT1", "tap btnRegresar");
+            Assert.Equal(new[] { "S1", "S2" }, SessionUtils.lstSealRest);
+            Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true, seal = true });
+            run.Do("scan S1", "scan S2", "tap btnRegresar");
+            Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = false });
+            Assert.Equal(MovementSave.Found, Sessions().Last().Movimiento);
         }
 
         [Fact]

@@ -60,19 +60,23 @@ namespace SealCheck.Tests
         }
 
         [Fact]
-        public void OfflineSignInUsesTheCachedUserForOneDay()
+        public void OfflineSignInUsesTheCachedUserAndItsHistoryForOneDay()
         {
             using var run = new AppRun();
             run.OpenOptions();
             run.StopServer();
             run.Restart();
+            run.Seed("CONT1", "S-1", DateTime.Now.AddDays(-2));
 
             Assert.Contains("Sin internet", run.SignIn(key: "otra"));
             Assert.Contains("Credenciales no corresponden", run.Do("answer Ok"));
             run.Do("answer Ok");
             Assert.Contains("Sin internet", run.SignIn());
             Assert.Contains("\"Bienvenido\": \"Ana Torres\"", run.Do("answer Ok"));
-            Assert.Contains("== OptionsPage", run.Do("answer Continuar"));
+            string screen = run.Do("answer Continuar");
+            Assert.Contains("== OptionsPage", screen);
+            // The cached user keeps the account's seven days of history.
+            Assert.Contains("[lvCapturas group CONT1]", screen);
 
             // A day after the last online sign-in the cache has expired.
             run.Restart();

@@ -13,7 +13,7 @@ namespace SealCheck.Tests
         [Fact]
         public void TheKeyIsStoredHashedAndOnlyTheRightKeyMatches()
         {
-            UserRepsitory.Instancia.AddUser(1, 2, "Ana", "ana@x.com", "clave123", 1, "Inspector", "", 1, 1, 0, "", "");
+            UserRepsitory.Instancia.AddUser(1, 2, "Ana", "ana@x.com", "clave123", 1, "Inspector", "", 1, 1, 0, "", "", 7);
 
             Assert.DoesNotContain("clave123", new SQLiteConnection(db).Find<User>(1).Otd);
             Assert.Equal("Ana", UserRepsitory.Instancia.GetLastLoginUser("ana@x.com", "clave123").Username);

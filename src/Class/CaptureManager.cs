@@ -11,7 +11,7 @@ using Xamarin.Essentials;
 namespace SealCheck.Class
 {
     /// <summary>
-    /// Client for the capture API. Each call builds its own HttpClient.
+    /// Client for the capture API. Each call builds its own HttpClient and disposes it.
     /// </summary>
     class CaptureManager
     {
@@ -27,7 +27,7 @@ namespace SealCheck.Class
         }
         public async Task<string> VerificaConexionServer()
         {
-            HttpClient cliente = GetCliente();
+            using HttpClient cliente = GetCliente();
             int Contador = 0;
             try {
                 // Makes at most four GET attempts (Contador 1 to 4). A non-success status tries
@@ -64,7 +64,7 @@ namespace SealCheck.Class
             try
             {
                 // Field "d" is local time in 24-hour form, for example "yyyy-MM-dd HH:mm:ss".
-                var form1 = new MultipartFormDataContent() {
+                using var form1 = new MultipartFormDataContent() {
                     { new StringContent("2"), "op" },
                     { new StringContent(actualUser.Id.ToString()), "i" },
                     { new StringContent(actualUser.Idsupervisor.ToString()), "ic" },
@@ -76,7 +76,7 @@ namespace SealCheck.Class
                 // Field "u" is always sent, as an empty string when Remarks is null.
                 if (actualUser.Remarks != null) { form1.Add(new StringContent(actualUser.Remarks.ToString()), "u"); } else { form1.Add(new StringContent(""), "u"); }
 
-                HttpClient client1 = new HttpClient();
+                using HttpClient client1 = new HttpClient();
                 string Url1 = URL;
 
                 HttpResponseMessage response1 = await client1.PostAsync(Url1, form1);
@@ -98,10 +98,10 @@ namespace SealCheck.Class
         public async Task<IEnumerable<Capture>> GetCapturaInfo(string CodSello, int CodCliente)
         {
 
-            HttpClient cliente = GetCliente();
+            using HttpClient cliente = GetCliente();
             // Operation 1 selects by seal code and client code. Exceptions from the request reach
             // the caller here, unlike in GetSelloInfo.
-            var respuesta = await cliente.GetAsync(URL + "?op=1&cs=" + CodSello + "&cc=" + CodCliente);
+            var respuesta = await cliente.GetAsync(URL + "?op=1&cs=" + Uri.EscapeDataString(CodSello) + "&cc=" + CodCliente);
             if (respuesta.IsSuccessStatusCode)
             {
                 IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
@@ -112,7 +112,7 @@ namespace SealCheck.Class
 
         public async Task<IEnumerable<Capture>> LoadCapturaInfo(Capture objCaptura)
         {
-            HttpClient cliente = GetCliente();
+            using HttpClient cliente = GetCliente();
             // This is a plain GET with no op parameter.
             var respuesta = await cliente.GetAsync(URL);
             if (respuesta.IsSuccessStatusCode)

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 namespace SealCheck.Class
 {
     /// <summary>
-    /// Client for the user API at App.CRM. Each call builds its own HttpClient.
+    /// Client for the user API at App.CRM. Each call builds its own HttpClient and disposes it.
     /// </summary>
     class userManager
     {
@@ -25,7 +25,8 @@ namespace SealCheck.Class
         {
             try
             {
-                var respuesta = await GetCliente().GetAsync(App.CRM + "?op=0");
+                using var cliente = GetCliente();
+                var respuesta = await cliente.GetAsync(App.CRM + "?op=0");
                 if (respuesta.IsSuccessStatusCode)
                 {
                     return await respuesta.Content.ReadAsStringAsync();
@@ -57,13 +58,14 @@ namespace SealCheck.Class
         {
             try
             {
-                var form = new MultipartFormDataContent() {
+                using var form = new MultipartFormDataContent() {
                     { new StringContent("2"), "op" },
                     { new StringContent(id.ToString()), "i" },
                     { new StringContent(location), "l" },
                     { new StringContent(fecha.ToString("yyyy-MM-dd HH:mm:ss")), "d" }
                 };
-                var respuesta = await GetCliente().PostAsync(App.CRM, form);
+                using var cliente = GetCliente();
+                var respuesta = await cliente.PostAsync(App.CRM, form);
                 return await respuesta.Content.ReadAsStringAsync();
             }
             catch (Exception)
@@ -87,7 +89,8 @@ namespace SealCheck.Class
         {
             try
             {
-                var respuesta = await GetCliente().PostAsync(App.CRM, form);
+                using var cliente = GetCliente();
+                var respuesta = await cliente.PostAsync(App.CRM, form);
                 if (respuesta.IsSuccessStatusCode)
                 {
                     return JsonConvert.DeserializeObject<List<UserLogin>>(await respuesta.Content.ReadAsStringAsync()) ?? new List<UserLogin>();

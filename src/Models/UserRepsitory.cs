@@ -145,7 +145,7 @@ namespace SealCheck.Models
                     Idsupervisor = idsupervisor,
                     Username = username,
                     Email = email,
-                    Otd = password,
+                    Otd = HashClave(password),
                     IdRol = idrol,
                     NombreRol = nombreRol,
                     Foto = foto,

@@ -26,8 +26,9 @@ namespace SealCheck.Services
         {
             try
             {
-                var content = new StringContent(JsonConvert.SerializeObject(seals), Encoding.UTF8, "application/json");
-                var respuesta = await new HttpClient().PostAsync(new Uri(new Uri(App.CS), "SealContainerAPI.php"), content);
+                using var content = new StringContent(JsonConvert.SerializeObject(seals), Encoding.UTF8, "application/json");
+                using var cliente = new HttpClient();
+                var respuesta = await cliente.PostAsync(new Uri(new Uri(App.CS), "SealContainerAPI.php"), content);
                 if (respuesta.IsSuccessStatusCode)
                 {
                     return await respuesta.Content.ReadAsStringAsync();

@@ -132,10 +132,9 @@ namespace SealCheck.Views
                                 {
 
                                     DateTime dt = DateTime.Now;
-                                    // The first found entry is used as the notification number to
-                                    // pick the sessions to save with, because scan step 0 of the
-                                    // seal flow adds its first scan to this list.
-                                    var data = SessionUtils.pkgCreated.Session.Where(x => x.NumNotif == datas[0]?[0]).ToList();
+                                    // The sessions saved with it are those with the checked
+                                    // container's notification number, as the new movement has.
+                                    var data = SessionUtils.pkgCreated.Session.Where(x => x.NumNotif == SessionUtils.sealCont?.NumNotif).ToList();
 
                                     repository.SaveSessions(new Session
                                     {
@@ -207,7 +206,7 @@ namespace SealCheck.Views
             var imgEstatus = new Image { Aspect = Aspect.AspectFill, Margin = new Thickness(0) };
             imgEstatus.SetBinding(Image.SourceProperty, "IconoEnviado");
 
-            AddItemRow(grid, 1,
+            AddItemRow(grid, 0,
                 CreateIconFrame(CreateThemedImage("ic_contenedor.png", "ic_contenedorD.png"), Color.White, Color.Black, 35),
                 lblContenedor,
                 CreateIconFrame(imgEstatus, Color.White, Color.Black, 35));
@@ -220,20 +219,20 @@ namespace SealCheck.Views
             tapFoto.Tapped += TapGestureRecognizer_Tapped;
             imgFoto.GestureRecognizers.Add(tapFoto);
 
-            AddItemRow(grid, 2,
+            AddItemRow(grid, 1,
                 CreateIconFrame(CreateThemedImage("ic_barcode.png", "ic_barcodeD.png"), Color.White, Color.Black, 35),
                 lblCodigo,
                 CreateIconFrame(imgFoto, Color.White, Color.Black, 35));
 
             var lblUbicaion = CreateItemLabel("DescLocation", 50);
 
-            AddItemRow(grid, 3,
+            AddItemRow(grid, 2,
                 CreateIconFrame(CreateThemedImage("ic_Map.png", "ic_map_D.png"), Color.Black, Color.White, 30),
                 lblUbicaion);
 
             var lblFechaCaptura = CreateItemLabel("Fecha", 20);
 
-            AddItemRow(grid, 4,
+            AddItemRow(grid, 3,
                 CreateIconFrame(CreateThemedImage("ic_history.png", "ic_historyD.png"), Color.White, Color.Black, 35),
                 lblFechaCaptura);
 
@@ -252,8 +251,7 @@ namespace SealCheck.Views
             rowLayout.SetBinding(VisualElement.IsVisibleProperty, "IsVisible");
             rowLayout.Children.Add(content);
 
-            // Rows are placed from 1 to 4, so the fourth row that is added is never used and the
-            // last item is placed in an automatic extra row.
+            // Rows are placed from 0 to 3, one for each of the four rows that are defined.
             Grid.SetRow(rowLayout, row);
             grid.Children.Add(rowLayout);
         }
@@ -328,9 +326,9 @@ namespace SealCheck.Views
 
 
                         // Later scans count as found only if they are among the expected seals in
-                        // lstSealRest; anything else, duplicates included, goes to the unexpected
-                        // list.
-                        if ( SessionUtils.lstSealRest.Contains(result?.Text) )
+                        // lstSealRest and not found yet; anything else, duplicates included, goes to
+                        // the unexpected list.
+                        if ( SessionUtils.lstSealRest.Contains(result?.Text) && !SessionUtils.lstFoundCont.Contains(result?.Text) )
                         {
                             SessionUtils.lstFoundCont.Add(result?.Text);
                         }

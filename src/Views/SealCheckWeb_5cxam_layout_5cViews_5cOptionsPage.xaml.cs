@@ -205,7 +205,7 @@ namespace SealCheck.Views
                         if (objCapture.Foto2 != null) { foto2 = new MediaFile(objCapture.Foto2, () => { return ImageToStream(objCapture.Foto2); }); }
                         if (objCapture.Foto3 != null) { foto3 = new MediaFile(objCapture.Foto3, () => { return ImageToStream(objCapture.Foto3); }); }
 
-                        var Pvalues = new MultipartFormDataContent
+                        using var Pvalues = new MultipartFormDataContent
                         {
                             { new StringContent("1"), "op" },
                             { new StringContent(objCapture.IdUser.ToString()), "i" },
@@ -228,11 +228,12 @@ namespace SealCheck.Views
                         if (foto2 != null) { Pvalues.Add(new StreamContent(foto2.GetStream()), "\"foto2\"", "\"" + foto2.Path + "\""); }
                         if (foto3 != null) { Pvalues.Add(new StreamContent(foto3.GetStream()), "\"foto3\"", "\"" + foto3.Path + "\""); }
 
-                        HttpClient httpClient = new HttpClient();
+                        using HttpClient httpClient = new HttpClient();
                         string url = App.CS;
                         var httpResponse = await httpClient.PostAsync(url, Pvalues);
 
                         responseMessage = await httpResponse.Content.ReadAsStringAsync();
+                        if (responseMessage != "OK") { contErr++; }
                     }
                     catch (Exception ex)
                     {
@@ -243,8 +244,7 @@ namespace SealCheck.Views
                     }
 
                     // Only a body of exactly "OK" marks the capture as sent; any other server
-                    // reply leaves it pending without incrementing contErr, so contOK + contErr
-                    // can be less than contador.
+                    // reply leaves it pending and, like an exception, counts in contErr.
                     if (responseMessage == "OK")
                     {
                         objCapture.FlagEnviado = 1;
@@ -333,9 +333,8 @@ namespace SealCheck.Views
             {
                 if (Application.Current.MainPage.Navigation.ModalStack.Count() > 0)
                 {
-                    // The bound is re-evaluated each pass while the stack shrinks, so the number
-                    // of pops depends on both i and the remaining count.
-                    for (int i = 0; i <= Application.Current.MainPage.Navigation.ModalStack.Count(); i++)
+                    // The count is read once, so each modal page on the stack is popped.
+                    for (int i = Application.Current.MainPage.Navigation.ModalStack.Count(); i > 0; i--)
                     {
                         await Application.Current.MainPage.Navigation.PopModalAsync(false);
                     }

@@ -85,7 +85,7 @@ namespace SealCheck.Tests
 
             run.Do("tap btnRegresar");
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = false });
-            Assert.Equal(MovementSave.PartialFound, Sessions().Single().Movimiento);
+            Assert.Equal(MovementSave.PartialFound, Sessions()[0].Movimiento);
 
             // The next round starts again from the container.
             run.Do("answer OK");
@@ -96,7 +96,7 @@ namespace SealCheck.Tests
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true, seal = true });
             run.Do("scan S1", "scan S2", "tap btnRegresar");
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = false });
-            Assert.Equal(MovementSave.Found, Sessions().Last().Movimiento);
+            Assert.Equal(MovementSave.Found, Sessions()[2].Movimiento);
         }
 
         [Fact]
@@ -105,12 +105,16 @@ namespace SealCheck.Tests
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true });
             run.Do("scan CONT1", "tap btnRegresar");
             Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = true, seal = true });
-            run.Do("scan S1", "scan S2", "scan S9", "tap btnRegresar");
+            run.Do("scan S1", "scan S2", "scan S2", "scan S9", "tap btnRegresar");
 
+            // A seal read twice counts once as found; the second read is unexpected.
             string screen = Send(ConstantsMessages.NETWORKVERIFICATION, new CameraOptions { openCamera = false });
             Assert.Contains("2 sello(s) recibido(s): S1,S2", screen);
-            Assert.Contains("1 sello(s) recibido(s): S9", screen);
-            var session = Sessions().Single();
+            Assert.Contains("2 sello(s) recibido(s): S2,S9", screen);
+            // The movement is stored with the sessions of the container's notification.
+            var stored = Sessions();
+            Assert.Equal(new[] { "M1", "M0" }, stored.Select(s => s.IdMov));
+            var session = stored[0];
             Assert.Equal((MovementSave.Found, "M1", "N1", ConstantsApp.REFERENCIA_SELLO_CONT), (session.Movimiento, session.IdMov, session.NumNotif, session.Referencia));
             Assert.Empty(SessionUtils.lstFoundCont);
             Assert.Empty(SessionUtils.lstUFound);

@@ -28,7 +28,17 @@ namespace SealCheck.Tests
         public async Task OnlineSignInCachesTheUserHashedAndOpensOptions()
         {
             using var run = new AppRun();
+            // Old photos of this user are pruned; those of user 10 are not.
+            string media = Path.Combine(Plugin.Media.Camera.PicturesFolder, "SealCheckMedia");
+            Directory.CreateDirectory(media);
+            foreach (var name in new[] { "1_old_0.jpg", "10_old_0.jpg" })
+            {
+                File.WriteAllBytes(Path.Combine(media, name), new byte[] { 0xFF, 0xD8 });
+                File.SetCreationTime(Path.Combine(media, name), DateTime.Now.AddDays(-8));
+            }
             Assert.Contains("alert \"Bienvenido\": \"Ana Torres\"", run.SignIn());
+            Assert.Equal(new[] { "10_old_0.jpg" }, Directory.GetFiles(media, "*old*").Select(Path.GetFileName));
+            File.Delete(Path.Combine(media, "10_old_0.jpg"));
             string screen = run.Do("answer Continuar");
 
             Assert.Contains("== OptionsPage", screen);

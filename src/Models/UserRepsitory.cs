@@ -139,6 +139,7 @@ namespace SealCheck.Models
                     Fecha = DateTime.Now
                 });
                 // This row's Fecha starts the one-day offline sign-in window.
+                // The stored Otd is a salted hash. A null password stays null.
                 cantidad = con.Insert(new User
                 {
                     Id = id,
@@ -157,16 +158,6 @@ namespace SealCheck.Models
                     DiasHistorico = diashistorico,
                     Fecha = DateTime.Now
                 });
-                if (cantidad > 0)
-                {
-                    var guardado = con.Find<User>(id);
-                    if (guardado != null)
-                    {
-                        // The stored Otd ends as a salted hash. A null password stays null.
-                        guardado.Otd = HashClave(password);
-                        con.Update(guardado);
-                    }
-                }
                 EstadoMensaje = string.Format("Cantidad de registros afectados: {0}", cantidad);
             }
             catch (Exception ex)

@@ -142,7 +142,7 @@ namespace SealCheck.Views
                                         NumNotif = SessionUtils.sealCont?.NumNotif,
                                         Fecha = dt.ToString("yyyy-MM-dd HH:mm:ss"),
                                         Usuario = SessionUtils.sv.Usuario,
-                                        Movimiento = datas[0]?.Count == strLoadSeals ? MovementSave.Found : MovementSave.PartialFound,
+                                        Movimiento = datas[0]?.Count == loadedSealCount ? MovementSave.Found : MovementSave.PartialFound,
                                         Referencia = ConstantsApp.REFERENCIA_SELLO_CONT
                                     }, data);
 
@@ -157,8 +157,8 @@ namespace SealCheck.Views
                             SessionUtils.lstSealRest.Clear();
                             SessionUtils.lstFoundHis.Clear();
 
-                            strSealsFound = 0;
-                            strLoadSeals = 0;
+                            foundSealCount = 0;
+                            loadedSealCount = 0;
                             flowType = 0;
                             container = null;
                             scanStep = 0;
@@ -168,7 +168,7 @@ namespace SealCheck.Views
                             // after an await and may not be on the UI thread.
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                ScanSD.GoToFirstStep();
+                                scanPage.GoToFirstStep();
                                 UserDialogs.Instance.HideLoading();
                                 UserDialogs.Instance.ShowMessageBox(String.Join("\n", msgErr));
                             });
@@ -224,11 +224,11 @@ namespace SealCheck.Views
                 lblCodigo,
                 CreateIconFrame(imgFoto, Color.White, Color.Black, 35));
 
-            var lblUbicaion = CreateItemLabel("DescLocation", 50);
+            var lblUbicacion = CreateItemLabel("DescLocation", 50);
 
             AddItemRow(grid, 2,
                 CreateIconFrame(CreateThemedImage("ic_Map.png", "ic_map_D.png"), Color.Black, Color.White, 30),
-                lblUbicaion);
+                lblUbicacion);
 
             var lblFechaCaptura = CreateItemLabel("Fecha", 20);
 
@@ -303,7 +303,7 @@ namespace SealCheck.Views
 
             // Each call replaces the scan callback, so only the flow opened last handles results;
             // a null result is ignored and the scanner stays as it is.
-            ScanSD.OnFindResult = (result) =>
+            scanPage.OnFindResult = (result) =>
             {
                 if (result == null)
                 {
@@ -318,7 +318,7 @@ namespace SealCheck.Views
 
                         SessionUtils.lstFoundCont.Add(result?.Text);
                         ResumeScanning();
-                        ScanSD.GoToNextStep();
+                        scanPage.GoToNextStep();
                         scanStep = 1;
 
                         break;
@@ -348,13 +348,13 @@ namespace SealCheck.Views
 
             };
 
-            Navigation.PushModalAsync(ScanSD);
+            Navigation.PushModalAsync(scanPage);
 
         }
 
         private void OpenScanContainer()
         {
-            ScanSD.OnFindResult = (result) =>
+            scanPage.OnFindResult = (result) =>
             {
                 if (result == null)
                 {
@@ -396,7 +396,7 @@ namespace SealCheck.Views
 
                         GetSealData(sr);
 
-                        ScanSD.GoToNextStep();
+                        scanPage.GoToNextStep();
 
                         scanStep = 1;
 
@@ -409,7 +409,7 @@ namespace SealCheck.Views
 
             };
 
-            Navigation.PushModalAsync(ScanSD);
+            Navigation.PushModalAsync(scanPage);
         }
 
         public void ValidateSyncUP(SealedContainer? sc)
@@ -491,17 +491,17 @@ namespace SealCheck.Views
         }
 
         // The seal check's scanner and where its flow stands.
-        private readonly ScanPage ScanSD = new ScanPage();
+        private readonly ScanPage scanPage = new ScanPage();
         private int scanStep;
         private bool tractoFlow;
         private PkgContainer container;
         private int flowType;
-        private int strSealsFound;
-        private int strLoadSeals;
+        private int foundSealCount;
+        private int loadedSealCount;
 
         private void ResumeScanning()
         {
-            ScanSD.Resume();
+            scanPage.Resume();
         }
 
         /// <summary>
@@ -511,7 +511,7 @@ namespace SealCheck.Views
         {
             SessionUtils.lstSealRest.Clear();
             SessionUtils.lstSealRest.AddRange(container.DetSeal);
-            strLoadSeals = Convert.ToInt32(sr.QtyFound);
+            loadedSealCount = Convert.ToInt32(sr.QtyFound);
         }
     }
 }

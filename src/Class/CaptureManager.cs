@@ -39,7 +39,6 @@ namespace SealCheck.Class
                     var respuesta = await cliente.GetAsync(URL + "?op=0");
                     if (respuesta.IsSuccessStatusCode)
                     {
-                        Contador = 4;
                         var json = await respuesta.Content.ReadAsStringAsync();
                         return json;
                     }
@@ -77,20 +76,17 @@ namespace SealCheck.Class
                 if (actualUser.Remarks != null) { form1.Add(new StringContent(actualUser.Remarks.ToString()), "u"); } else { form1.Add(new StringContent(""), "u"); }
 
                 using HttpClient client1 = new HttpClient();
-                string Url1 = URL;
 
-                HttpResponseMessage response1 = await client1.PostAsync(Url1, form1);
+                HttpResponseMessage response1 = await client1.PostAsync(URL, form1);
 
                 if (response1.IsSuccessStatusCode)
                 {
-                    IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await response1.Content.ReadAsStringAsync());
-                    return captures;
+                    return JsonConvert.DeserializeObject<List<Capture>>(await response1.Content.ReadAsStringAsync());
                 }
                 return Enumerable.Empty<Capture>();
             }
-            catch (Exception exU)
+            catch (Exception)
             {
-                string Json = "Problema de comunicación con el servidor [" + exU.Message.ToString() + "]. Intente verificar más luego";
             }
             return Enumerable.Empty<Capture>();
         }
@@ -104,8 +100,7 @@ namespace SealCheck.Class
             var respuesta = await cliente.GetAsync(URL + "?op=1&cs=" + Uri.EscapeDataString(CodSello) + "&cc=" + CodCliente);
             if (respuesta.IsSuccessStatusCode)
             {
-                IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
-                return captures;
+                return JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
             }
             return Enumerable.Empty<Capture>();
         }
@@ -117,8 +112,7 @@ namespace SealCheck.Class
             var respuesta = await cliente.GetAsync(URL);
             if (respuesta.IsSuccessStatusCode)
             {
-                IEnumerable<Capture> captures = JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
-                return captures;
+                return JsonConvert.DeserializeObject<List<Capture>>(await respuesta.Content.ReadAsStringAsync());
             }
             return Enumerable.Empty<Capture>();
         }

@@ -370,14 +370,13 @@ namespace SealCheck.Models
         private async Task<bool> VerificaConexionServer()
         {
             int Contador = 0;
-            SealCheck.Class.userManager UsrManager = new SealCheck.Class.userManager();
+            userManager UsrManager = new userManager();
             while (Contador <= 3)
             {
                 Contador += 1;
                 string resu = await UsrManager.VerificaConexionServer();
                 if (resu == "OK")
                 {
-                    Contador = 4;
                     return true;
                 }
             }

@@ -23,10 +23,10 @@ namespace SealCheck.Views
             // LoadFromXaml must run first: FindByName only finds names registered in the name
             // scope it creates.
             global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::SealCheck.Views.LoginPage));
-            this.txtMail = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>((global::Xamarin.Forms.Element)this, "txtMail");
-            this.txtPassword = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>((global::Xamarin.Forms.Element)this, "txtPassword");
-            this.lblClickResetPassword = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>((global::Xamarin.Forms.Element)this, "lblClickResetPassword");
-            this.BtnLogin = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ImageButton>((global::Xamarin.Forms.Element)this, "BtnLogin");
+            this.txtMail = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "txtMail");
+            this.txtPassword = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Entry>(this, "txtPassword");
+            this.lblClickResetPassword = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Label>(this, "lblClickResetPassword");
+            this.BtnLogin = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ImageButton>(this, "BtnLogin");
             SetBindings();
         }
 

@@ -40,7 +40,7 @@ namespace SealCheck.Views
             Capturas = CaptureRepository.Instancia.GetAllCaptures(user.Id, desde);
 
             //Dark
-            if (Xamarin.Forms.Application.Current.RequestedTheme == OSAppTheme.Dark)
+            if (Application.Current.RequestedTheme == OSAppTheme.Dark)
             {
                 // Icon names pick the dark variant (suffix D) when the system theme is dark; the
                 // same mapping is repeated after each synchronization.
@@ -130,8 +130,7 @@ namespace SealCheck.Views
 
         private Stream ImageToStream(string filePath)
         {
-            MemoryStream image = new MemoryStream(File.ReadAllBytes(filePath));
-            return image;
+            return new MemoryStream(File.ReadAllBytes(filePath));
         }
 
         private void btnSincronizar_Clicked(object sender, EventArgs e)
@@ -261,7 +260,7 @@ namespace SealCheck.Views
                 Capturas = CaptureRepository.Instancia.GetAllCaptures(actualUser.Id, desde);
 
                 //Dark
-                if (Xamarin.Forms.Application.Current.RequestedTheme == OSAppTheme.Dark)
+                if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                 {
                     for (int i = 0; i < Capturas.Count; i++)
                     {
@@ -351,13 +350,11 @@ namespace SealCheck.Views
             // Users with IdRol 2 can only view; they are never offered to add seals.
             if (actualUser.IdRol != 2) //Si Rol es Consultor no puede realizar capturas
             {
-                Capture Currentcapture = item;
-
-                NroContenedor = Currentcapture.ContainerNumber;
+                NroContenedor = item.ContainerNumber;
 
                 // Adding seals is only offered for captures whose group is currently expanded
                 // (IsVisible 1).
-                if (Currentcapture.IsVisible == 1)
+                if (item.IsVisible == 1)
                 {
                     var result = await DisplayAlert("Agregar Sello", "¿Desea agregar sellos a esta captura?", "Si", "No");
                     if (result == true)

@@ -92,9 +92,6 @@ namespace SealCheck.Views
 
                             Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.ShowLoading());
 
-                            tasks.Clear();
-                            datas.Clear();
-
                             datas.Add(SessionUtils.lstFoundCont);
                             datas.Add(SessionUtils.lstUFound);
 
@@ -316,7 +313,7 @@ namespace SealCheck.Views
                     // the expected seals, and moves the scanner to the next step.
                     case 0:
 
-                        SessionUtils.lstFoundCont.Add(result?.Text);
+                        SessionUtils.lstFoundCont.Add(result.Text);
                         ResumeScanning();
                         scanPage.GoToNextStep();
                         scanStep = 1;
@@ -328,13 +325,13 @@ namespace SealCheck.Views
                         // Later scans count as found only if they are among the expected seals in
                         // lstSealRest and not found yet; anything else, duplicates included, goes to
                         // the unexpected list.
-                        if ( SessionUtils.lstSealRest.Contains(result?.Text) && !SessionUtils.lstFoundCont.Contains(result?.Text) )
+                        if ( SessionUtils.lstSealRest.Contains(result.Text) && !SessionUtils.lstFoundCont.Contains(result.Text) )
                         {
-                            SessionUtils.lstFoundCont.Add(result?.Text);
+                            SessionUtils.lstFoundCont.Add(result.Text);
                         }
                         else
                         {
-                            SessionUtils.lstUFound.Add(result?.Text);
+                            SessionUtils.lstUFound.Add(result.Text);
                         }
 
                         ResumeScanning();
@@ -367,7 +364,7 @@ namespace SealCheck.Views
 
                         //obtener data del contenedor
 
-                        var container = SessionUtils.pkgCreated.Container.Find(x => x.ContainerNumber == result?.Text);
+                        var container = SessionUtils.pkgCreated.Container.Find(x => x.ContainerNumber == result.Text);
 
                         // A code that is not in the created package is ignored and scanning
                         // resumes, so the step stays at 0 until a known container is read.
@@ -423,7 +420,7 @@ namespace SealCheck.Views
                 var idSends = String.Join(",", SessionUtils.lstUFound);
                 // First() throws if the container is not in the created package, so ValidateSyncUP
                 // expects sc to name a known container.
-                var contName = String.Join(",", SessionUtils.pkgCreated.Container.Where(x => x.ContainerNumber == idContainer).First().PrimaryNumber);
+                var contName = SessionUtils.pkgCreated.Container.Where(x => x.ContainerNumber == idContainer).First().PrimaryNumber;
 
                 // The print prompt appears only when there are unexpected seals; with none, the
                 // page instead goes on to the next page when the tracto flow is active.
